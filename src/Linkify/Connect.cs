@@ -289,7 +289,7 @@ namespace Linkify
         /// <seealso class='Exec' />
         public void Exec(string commandName, vsCommandExecOption executeOption, ref object varIn, ref object varOut, ref bool handled)
         {
-            System.Windows.Forms.IWin32Window oWin = new Win32WindowImpl(new IntPtr(_applicationObject.MainWindow.HWnd));
+            System.Windows.Forms.IWin32Window oWin = new Win32WindowImpl(_applicationObject.MainWindow.HWnd);
             handled = false;
             if (executeOption == vsCommandExecOption.vsCommandExecOptionDoDefault)
             {
@@ -375,8 +375,9 @@ namespace Linkify
                         settings.CPConfig.Save(form);
                         if (dr == System.Windows.Forms.DialogResult.OK)
                         {
+                            form.EditSettings.CPConfig = settings.CPConfig;
                             settings = form.EditSettings;
-                            _applicationObject.Globals.set_VariableValue(idLinkifySettings, settings.SaveToString());
+                            _applicationObject.Globals[idLinkifySettings] = settings.SaveToString();
                             _applicationObject.Globals.set_VariablePersists(idLinkifySettings, true);
                         }
                     }

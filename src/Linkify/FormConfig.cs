@@ -654,8 +654,7 @@ namespace Linkify
 			p.info = edInfo.Text.Trim();
 			p.urlEscape = cbURLEscape.Checked;
 			p.confirmExecution = cbConfirm.Checked;
-			// Takes the checkbox state from the list row, overriding whatever lv_ItemChecked
-			// toggled meanwhile.
+			// Takes the checkbox state from the list row.
 			p.enabled = lvi.Checked;
 			p.expandEnvVars = cbExpandEnvStr.Checked;
 			// The RegEx text is kept only when the separator is RegEx, so switching away wipes a
@@ -719,8 +718,8 @@ namespace Linkify
 					p = new Protocol();
 			}
 			lvi.Text = p.prefix;
-			lvi.Checked = p.enabled;
 			lvi.Tag = p;
+			lvi.Checked = p.enabled;
 		}
 
 		private void UpdateList()
@@ -766,10 +765,10 @@ namespace Linkify
 
 		private void cbRemove_Click( object sender, EventArgs e )
 		{
-			// Saving may itself remove the item if its prefix was cleared; the selection is read
-			// afterwards.
-			SaveChangedSettings();
+			// Saving may itself remove the item if its prefix was cleared and shift the rows, so
+			// the selection is read before.
 			Protocol p = GetSelectedProtocol();
+			SaveChangedSettings();
 			if( p != null )
 			{
 				EditSettings.protocols.Remove( p );
@@ -869,13 +868,12 @@ namespace Linkify
 			fd.Title = "Export Linkify Settings to...";
 			if( fd.ShowDialog( this ) != DialogResult.OK )
 				return;
-			// The file name is remembered and the link shown before saving, so "go to file"
-			// appears even if the export fails.
-			m_lastFileName = fd.FileName;
-			lblGotoFile.Visible = true;
 			try
 			{
 				EditSettings.Save( fd.FileName );
+				// "go to file" is offered only for a file that was written.
+				m_lastFileName = fd.FileName;
+				lblGotoFile.Visible = true;
 			}
 			catch( Exception ex )
 			{
@@ -1016,10 +1014,7 @@ namespace Linkify
 			if( p == null )
 				return;
 
-			// Toggles instead of copying e.Item.Checked, so the flag stays correct only while this
-			// event fires exactly once per real change; UpdateItem setting lvi.Checked also raises
-			// it.
-			p.enabled = !p.enabled;
+			p.enabled = e.Item.Checked;
 		}
 	}
 }

@@ -42,8 +42,8 @@ namespace Linkify
         {
             if (!this.disposed)
             {
-                m_sel.MoveToAbsoluteOffset(m_prevActiveOffset, true);
                 m_sel.MoveToAbsoluteOffset(m_prevAnchorOffset, false);
+                m_sel.MoveToAbsoluteOffset(m_prevActiveOffset, true);
             }
             disposed = true;
         }

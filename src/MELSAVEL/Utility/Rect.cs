@@ -96,6 +96,14 @@ namespace MELSAVEL.Utility
         }
     }
 
+    [Flags]
+    public enum ControlPositionFlags
+    {
+        Size = 1,
+        Position = 2,
+        Default = Size | Position
+    }
+
     [Serializable]
     public class ControlPosition : Rect
     {
