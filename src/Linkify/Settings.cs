@@ -85,7 +85,8 @@ namespace Linkify
             Protocol p = new Protocol();
             p.prefix = "google:";
             p.info = "Search the web for the word after the prefix, e.g. google:IDTExtensibility2";
-            p.exe = "https://www.google.com/search?q=*";
+            p.exe = "iexplore.exe";
+            p.args = "https://www.google.com/search?q=*";
             p.urlEscape = true;
             s.protocols.Add(p);
 
@@ -100,7 +101,8 @@ namespace Linkify
             p = new Protocol();
             p.prefix = "bug";
             p.info = "Show a bug by its number, e.g. bug #1234 or bug: 1234";
-            p.exe = "https://bugs.example.com/show_bug.cgi?id=*";
+            p.exe = "iexplore.exe";
+            p.args = "https://bugs.example.com/show_bug.cgi?id=*";
             p.separator = Protocol.Separator.RegEx;
             p.regEx = @"^\W*(?<link>\d+)";
             s.protocols.Add(p);
