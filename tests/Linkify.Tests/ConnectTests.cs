@@ -85,16 +85,21 @@ namespace Linkify.Tests
             Settings settings = new Settings();
             settings.TestMode = true;
             settings.protocols.Add(ide.Definition("rec:"));
+            settings.protocols[0].utilityUrl = "https://example.com/rec";
             ide.Store(settings);
             string[] info = null;
+            string moreInfo = null;
             Action<Form> confirm = form =>
             {
                 info = Info(form);
+                LinkLabel link = Dialogs.Get<LinkLabel>(form, "lblMoreInfoLink");
+                moreInfo = link.Visible ? link.Text : null;
                 Dialogs.Click(form, button);
             };
             Action<Form> config = form => Dialogs.Click(form, "cbCancel");
             ide.Run("rec:|abc", false, button == "cbEditSettings" ? new[] { confirm, config } : new[] { confirm });
             Assert.Equal(new[] { "Protocol=rec:", "Value=[abc]", "Description=", "Run=" + ide.Target, "Arguments=abc", "=", "Line=rec:abc", "Source=TextSelection" }, info);
+            Assert.Equal("https://example.com/rec", moreInfo);
             Assert.Equal(started, ide.Started(started != null));
         }
 
