@@ -141,9 +141,14 @@ namespace Linkify.Tests
             string file = Path.Combine(dir, "in.linkify");
             Func<string, Settings> parse = text =>
             {
-                Settings s = Definitions(text.Split('|').Select(d => d.Split('=')[0]).ToArray());
-                foreach (Protocol p in s.protocols)
-                    p.info = text.Split('|').First(d => d.StartsWith(p.prefix)).Split('=')[1];
+                Settings s = new Settings();
+                foreach (string[] definition in text.Split('|').Select(d => d.Split('=')))
+                {
+                    Protocol p = new Protocol();
+                    p.prefix = definition[0];
+                    p.info = definition[1];
+                    s.protocols.Add(p);
+                }
                 return s;
             };
             if (fileDefinitions != null)

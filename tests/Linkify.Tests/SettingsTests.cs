@@ -23,10 +23,11 @@ namespace Linkify.Tests
         [Fact]
         public void EachSampleFindsItsOwnExample()
         {
-            foreach (Protocol p in Settings.GenerateSample().protocols)
+            ProtocolList samples = Settings.GenerateSample().protocols;
+            foreach (Protocol p in samples)
             {
                 string example = p.info.Substring(p.info.IndexOf("e.g. ") + 5);
-                Assert.Equal(p.prefix, Settings.GenerateSample().protocols.MatchRequest(example, 0).prefix);
+                Assert.Same(p, samples.MatchRequest(example, 0));
             }
         }
 
