@@ -641,10 +641,12 @@ namespace Linkify
 
 			string prefix = edPrefix.Text.Trim();
 			// An empty or whitespace-only prefix deletes the definition instead of saving it;
-			// leaving a new item blank discards it.
+			// leaving a new item blank discards it. Its own row goes, so the rows after it keep
+			// their definitions.
 			if( prefix.Length == 0 )
 			{
 				EditSettings.protocols.Remove( p );
+				lv.Items.Remove( lvi );
 				UpdateList();
 				return;
 			}
@@ -811,11 +813,16 @@ namespace Linkify
 
 		private void lv_ItemSelectionChanged( object sender, ListViewItemSelectionChangedEventArgs e )
 		{
-			// Fires for both the deselected and the newly selected row; the save runs on each, but
-			// m_editedItem is null after the first.
-			SaveChangedSettings();
+			// Fires for both the deselected and the newly selected row. The open edit is saved when
+			// the next row is selected, or after the event if none is: saving may remove the blank
+			// definition's row, and the ListView must not lose the row it is reporting.
 			if( e.IsSelected )
+			{
+				SaveChangedSettings();
 				BeginEditSettings( e.Item );
+			}
+			else
+				BeginInvoke( (MethodInvoker)delegate { if( GetSelectedIndex() < 0 ) SaveChangedSettings(); } );
 		}
 
 		private void edits_KeyDown( object sender, KeyEventArgs e )
@@ -896,6 +903,8 @@ namespace Linkify
 			try
 			{
 				Settings r = Settings.Load( fd.FileName );
+				// The open edit is written back before the import rebinds the rows.
+				SaveChangedSettings();
 
 				return r;
 			}

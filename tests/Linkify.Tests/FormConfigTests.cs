@@ -84,6 +84,30 @@ namespace Linkify.Tests
         }
 
         [Fact]
+        public void ABlankDefinitionIsDroppedWhenAnotherRowIsSelected()
+        {
+            Settings result = Edit(Settings.GenerateSample(), form =>
+            {
+                TextBox edPrefix = Dialogs.Get<TextBox>(form, "edPrefix");
+                Dialogs.Click(form, "cbNew");
+                List(form).Items[1].Selected = true;
+                Assert.Equal("open:", edPrefix.Text);
+                edPrefix.Text = "";
+                List(form).Items[3].Selected = true;
+                Assert.Equal("env:", edPrefix.Text);
+                List(form).Items[0].Selected = true;
+                edPrefix.Text = "";
+                List(form).Items[1].Selected = true;
+                Assert.Equal("bug", edPrefix.Text);
+                Assert.Equal("bug", List(form).SelectedItems[0].Text);
+                Dialogs.Get<TextBox>(form, "edInfo").Text = "Bugs";
+                Dialogs.Click(form, "cbOK");
+            });
+            Assert.Equal(new[] { "bug", "env:" }, Prefixes(result));
+            Assert.Equal("Bugs", result.protocols[0].info);
+        }
+
+        [Fact]
         public void RebindingRowsKeepsEachEnabledFlag()
         {
             Settings result = Edit(Definitions("a", "off-b", "c", "d"), form =>
@@ -136,7 +160,9 @@ namespace Linkify.Tests
         [InlineData("importaddToolStripMenuItem", "x:=new|c:=new", "a:=old|c:=old|x:=new")]
         [InlineData("importmergeToolStripMenuItem", "x:=new|c:=new", "a:=old|c:=new|x:=new")]
         [InlineData("importmergeToolStripMenuItem", null, "a:=old|c:=old")]
-        public void Import(string item, string fileDefinitions, string expected)
+        [InlineData("importToolStripMenuItem", "x:=new|c:=new", "x:=new|c:=new", 0)]
+        [InlineData("importmergeToolStripMenuItem", "x:=new|c:=new", "a:=old|c:=new|x:=new", 1)]
+        public void Import(string item, string fileDefinitions, string expected, int selected = -1)
         {
             string file = Path.Combine(dir, "in.linkify");
             Func<string, Settings> parse = text =>
@@ -158,6 +184,8 @@ namespace Linkify.Tests
             List<string> messages = new List<string>();
             Action<Form> config = form =>
             {
+                if (selected >= 0)
+                    List(form).Items[selected].Selected = true;
                 Menu(form, item);
                 Dialogs.Click(form, "cbOK");
             };
