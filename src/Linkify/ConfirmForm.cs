@@ -63,6 +63,8 @@ namespace Linkify
         public void ResetConstents()
         {
             m_lvInfo.Items.Clear();
+            cbRun.Visible = true;
+            haveError = false;
         }
 
         public void AddInfo(string name, string value)

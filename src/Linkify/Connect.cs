@@ -194,7 +194,7 @@ namespace Linkify
             int end = pos;
             while (!IsEndChar(lineInfo[end + 1], protocol.separator))
                 end++;
-            parameter = lineInfo.Text.Substring(pos, end - pos + 1);
+            parameter = lineInfo.Text.Substring(pos, Math.Min(end + 1, lineInfo.Text.Length) - pos);
             return protocol;
         }
         /// <summary>Implements the constructor for the Add-in object. Place your initialization code within this method.</summary>
@@ -329,6 +329,7 @@ namespace Linkify
                             settings.CPConfirm.Restore(formConfirm);
                             var ret = formConfirm.ShowDialog(oWin);
                             settings.CPConfirm.Save(formConfirm);
+                            formConfirm.Dispose();
                             if (ret != System.Windows.Forms.DialogResult.OK)
                                 return;
                             proceed = formConfirm.ForceSettings;
@@ -354,6 +355,7 @@ namespace Linkify
                             formConfirm.ShowDialog(oWin);
                             settings.CPConfirm.Save(formConfirm);
                             proceed = formConfirm.ForceSettings;
+                            formConfirm.Dispose();
                         }
                     }
                     else
@@ -380,6 +382,7 @@ namespace Linkify
                             _applicationObject.Globals[idLinkifySettings] = settings.SaveToString();
                             _applicationObject.Globals.set_VariablePersists(idLinkifySettings, true);
                         }
+                        form.Dispose();
                     }
 
                     handled = true;
